@@ -334,7 +334,7 @@ namespace ws.velbeto.com.models
                                 .Size(2)
                                 .Query(q =>
                                         q.Term(p => p.Login, loginHash) &
-                                        q.Term(p => p.Password, PasswordQuery)
+                                        q.Term(p => p.Password, crypto.EncryptString(PasswordQuery, PassPhraseEncryption))
                                         )
                                 ).Documents.FirstOrDefault();
 
@@ -373,8 +373,8 @@ namespace ws.velbeto.com.models
                     {
                         client.Delete<LoginEntry>(item, d => d.Index(ElsBasics.ConfigAliasW));
                     }
-                    res = "ALL LoginS DELETED";
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", true, "DELETE ALL LoginS", Id, out res);
+                    res = "ALL LoginS DELETED";
                     System.Threading.Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
                 }
@@ -399,16 +399,16 @@ namespace ws.velbeto.com.models
                 else
                 {
                     log.Info("Login not found for deletion!");
-                    res = "ID NOT FOUND";
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "Login not found", Id, out res);
+                    res = "ID NOT FOUND";
                     return false;
                 }
             }
             catch (Exception ex)
             {
                 log.Error("Delete query error: " + ex.Message);
-                res = "GENERAL EXCEPTION";
                 ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "EXCEPTION: " + ex.Message, Id, out res);
+                res = "GENERAL EXCEPTION";
                 return false;
             }
         }
@@ -478,7 +478,7 @@ namespace ws.velbeto.com.models
                     entry.Password = string.IsNullOrEmpty(entry.Password) ? null : crypto.EncryptString(entry.Password, PassPhraseEncryption);
 
                     // data security hashing
-                    string loginHash = crypto.hashForElsString(entry.Login.Trim().ToLower());
+                    entry.Login = crypto.hashForElsString(entry.Login.Trim().ToLower());
                 }
 
                 // login with external authenticatin system - no password can be provided, but a provider, userName is necessary
@@ -574,7 +574,7 @@ namespace ws.velbeto.com.models
                     return null;
                 }
 
-                LoginEntry existingEntry = GetLoginById(Id);
+                LoginEntry existingEntry = ElsBasics.getClient("").Get<LoginEntry>(Id, ElsBasics.ConfigAliasR).Source;
 
                 // entry not found 
                 if (existingEntry == null)

@@ -88,6 +88,7 @@ namespace ws.velbeto.com.models
                 }
 
                 res = "OK";
+                result.State = true;
                 result.Reason = res;
                 result.LoginId = le.Id;
                 result.DisplayName = ce.FirstName + " " + ce.LastName;
