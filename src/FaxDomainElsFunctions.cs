@@ -211,10 +211,8 @@ namespace ws.velbeto.com.models
                         var response = client.Delete<FaxDomainEntry>(item, d => d.Index(ElsBasics.ConfigAliasW));
                         if (response.Found) { deleted++; }
                     }
-                    res = "ALL FAXDOMAIN DELETED";
-                    // Writing the audit log overwrites res, so the caller gets the logger's result
-                    // and not "ALL FAXDOMAIN DELETED".
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", true, string.Format("DELETE {0} FAXDOMAINS", deleted), Id, out res);
+                    res = "ALL FAXDOMAIN DELETED";
                     // Waits so that the deletes show up in later reads before the call returns.
                     Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
@@ -237,25 +235,24 @@ namespace ws.velbeto.com.models
                     // Cascades the delete to every fax individual under this domain, and only once
                     // the domain delete has succeeded.
                     FaxIndividualElsFunctions.RemoveFaxIndividual("DELETEALL", data.Domain);
-                    res = "OK";
-                    // res is replaced with the audit logger's result here too.
                     ApiLogElsFunctions.AddApiLog(subscriptionId, "DELETE", "SYSTEM", true, "DELETE FAX DOMAIN OK", data, out res);
+                    res = "OK";
                     Thread.Sleep(_DefaultValues.AddRefreshWaitMs);
                     return true;
                 }
                 else
                 {
                     log.Info("FaxDomain not found for deletion!");
-                    res = "ID NOT FOUND";
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "FaxDomain not found", Id, out res);
+                    res = "ID NOT FOUND";
                     return false;
                 }
             }
             catch (Exception ex)
             {
                 log.Error("Delete query error: " + ex.Message);
-                res = "NOT READY: " + ex.Message;
                 ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "EXCEPTION: " + ex.Message, Id, out res);
+                res = "NOT READY: " + ex.Message;
                 return false;
             }
         }
@@ -385,10 +382,8 @@ namespace ws.velbeto.com.models
                 }
 
                 var client = ElsBasics.getClient();
-                // Compares names before the merge below. An empty inputValue.Domain therefore
-                // still differs, so individuals would be renamed to "" while the domain keeps its
-                // old name.
-                if (fou.Domain != inputValue.Domain)
+                // Compares names before the merge below; an empty inputValue.Domain keeps the name.
+                if (inputValue.Domain != "" && fou.Domain != inputValue.Domain)
                 {
                     int change = 0;
                     // Matches individuals on the stored, already lowercased name. The new name is

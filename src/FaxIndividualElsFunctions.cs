@@ -274,9 +274,11 @@ namespace ws.velbeto.com.models
                         // Resolves the id to the domain name, because entries store the name, not
                         // the id.
                         FaxDomainEntry faxDomain = FaxDomainElsFunctions.GetFaxDomain(domainId, out res);
+                        // No domain with that id (or already deleted): domainId is the domain name.
+                        string FaxDomain = faxDomain != null ? faxDomain.Domain : domainId;
                         foreach (FaxIndividualEntry resultEntry in resultList)
                         {
-                            if (resultEntry.FaxDomain == faxDomain.Domain)
+                            if (resultEntry.FaxDomain == FaxDomain)
                             {
                                 // Reads go through the read alias and writes through the write
                                 // alias.
@@ -304,10 +306,8 @@ namespace ws.velbeto.com.models
                             Thread.Sleep(50);
                         }
                     }
-                    res = "ALL FAXINDIVIDUALS DELETED";
-                    // The log call overwrites res, so the text set just above does not reach the
-                    // caller unchanged.
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", true, String.Format("DELETE {0} FAXINDIVIDUALS", deleteCounter), Id, out res);
+                    res = "ALL FAXINDIVIDUALS DELETED";
                     // Waits so the index refresh makes the deletions visible to reads that follow.
                     Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
@@ -339,16 +339,16 @@ namespace ws.velbeto.com.models
                 else
                 {
                     log.Info("FaxIndividual not found for deletion!");
-                    res = "ID NOT FOUND";
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "FaxDomain not found", Id, out res);
+                    res = "ID NOT FOUND";
                     return false;
                 }
             }
             catch (Exception ex)
             {
                 log.Error("Delete query error: " + ex.Message);
-                res = "NOT READY: " + ex.Message;
                 ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "EXCEPTION: " + ex.Message, Id, out res);
+                res = "NOT READY: " + ex.Message;
                 return false;
             }
         }
