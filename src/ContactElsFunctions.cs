@@ -287,10 +287,8 @@ namespace ws.velbeto.com.models
                        .Index(ElsBasics.ConfigAliasW));
                     }
 
-                    res = "ALL ContactS DELETED";
-                    // This call overwrites res, so the caller receives whatever the log call sets
-                    // rather than the message assigned just above.
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", true, "DELETE ALL ContactS", Id, out res);
+                    res = "ALL ContactS DELETED";
 
                     // Waits after deleting so the index can refresh before the caller reads again;
                     // without it a following search can still return the removed documents.
@@ -306,10 +304,8 @@ namespace ws.velbeto.com.models
                 // reported as ID NOT FOUND without any wait.
                 if (delRes.Found)
                 {
-                    res = "OK";
-                    // As elsewhere, the log call's out value replaces the OK set on the previous
-                    // line.
                     ApiLogElsFunctions.AddApiLog(AddApiLogEmail, "DELETE", "SYSTEM", true, "DELETE OK", Id, out res);
+                    res = "OK";
 
                     System.Threading.Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
@@ -317,16 +313,16 @@ namespace ws.velbeto.com.models
                 else
                 {
                     log.Info("Contact not found for deletion!");
-                    res = "ID NOT FOUND";
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "Contact not found", Id, out res);
+                    res = "ID NOT FOUND";
                     return false;
                 }
             }
             catch (Exception err)
             {
                 log.Error("Delete query error: " + err.Message);
-                res = "GENERAL EXCEPTION";
                 ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "EXCEPTION: " + err.Message, Id, out res);
+                res = "GENERAL EXCEPTION";
                 return false;
             }
         }
@@ -449,8 +445,7 @@ namespace ws.velbeto.com.models
 
                 orig.ApprovalToken = NewApprovalToken();
                 orig.ApprovalCounter = 0;
-                // Logged with the success flag false even though the new code is then stored.
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", false, "Request new approval token", orig, out res);
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", true, "Request new approval token", orig, out res);
 
                 // Store in ELS
                 var indexResponse = client.Index(orig, i => i.Index(ElsBasics.ConfigAliasW));
@@ -493,9 +488,12 @@ namespace ws.velbeto.com.models
                 // update Contact
                 if (Contact.FirstName != null) orig.FirstName = Contact.FirstName;
                 if (Contact.LastName != null) orig.LastName = Contact.LastName;
-                // Unlike AddContact, the e-mail is stored as given and EmailHash is not
-                // recomputed, so searches by the new address may not find this contact.
-                if (Contact.Email != null) orig.Email = Contact.Email;
+                // As in AddContact: lowercased and trimmed, EmailHash from the normalised address
+                if (Contact.Email != null)
+                {
+                    orig.Email = Contact.Email.ToLower().Trim();
+                    orig.EmailHash = crypto.hashForElsString(orig.Email);
+                }
 
                 // Type and State use -2 as the "not supplied" marker; any value above it,
                 // including -1, overwrites the stored one.

@@ -98,14 +98,11 @@ namespace ws.velbeto.com.models
                 {
                     foreach (var subscriptionEntry in tempFound)
                     {
-                        // An entry whose login appears in both AdminLoginIds and ReadonlyLoginIds
-                        // is added twice, once per list.
                         if (subscriptionEntry.AdminLoginIds != null && subscriptionEntry.AdminLoginIds.Contains(loginId))
                         {
                             found.Add(subscriptionEntry);
                         }
-
-                        if (subscriptionEntry.ReadonlyLoginIds != null && subscriptionEntry.ReadonlyLoginIds.Contains(loginId))
+                        else if (subscriptionEntry.ReadonlyLoginIds != null && subscriptionEntry.ReadonlyLoginIds.Contains(loginId))
                         {
                             found.Add(subscriptionEntry);
                         }
@@ -260,10 +257,8 @@ namespace ws.velbeto.com.models
                             .Index(ElsBasics.ConfigAliasW));
                     }
 
-                    res = "ALL SUBSCRIPTION DELETED";
-                    // This overwrites res, so the caller sees the audit log result instead of the
-                    // text just set.
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", true, "DELETE ALL SUBSCRIPTIONS", Id, out res);
+                    res = "ALL SUBSCRIPTION DELETED";
 
                     // The pause gives the search index time to refresh so a following read no
                     // longer sees the deleted documents.
@@ -297,18 +292,17 @@ namespace ws.velbeto.com.models
                 else
                 {
                     log.Info("SubscriptionId not found for deletion!");
-                    res = "ID NOT FOUND";
-
                     // Passing the id string as content makes the log ApiType "string".
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "SUBSCRIPTION not found", Id, out res);
+                    res = "ID NOT FOUND";
                     return false;
                 }
             }
             catch (Exception ex)
             {
                 log.Error("Delete query error: " + ex.Message);
-                res = "GENERAL EXCEPTION";
                 ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", false, "EXCEPTION: " + ex.Message, Id, out res);
+                res = "GENERAL EXCEPTION";
                 return false;
             }
         } // RemoveSubscriptionById
