@@ -187,10 +187,10 @@ namespace ws.velbeto.com.models
                 if (confOption.RestrictServices.Length > 10) { confOption.RestrictServices = confOption.RestrictServices.Substring(0, 10); };
 
                 // Semicolons are stripped because CreateFilterOptionsLine uses ';' as its field
-                // separator. A single ";" is kept, since only lengths over 1 are cleaned.
-                if (confOption.SmsOriginator.Length > 1) { confOption.SmsOriginator = confOption.SmsOriginator.Replace(";", ""); };
-                if (confOption.RestrictCountry.Length > 1) { confOption.RestrictCountry = confOption.RestrictCountry.Replace(";", ""); };
-                if (confOption.RestrictServices.Length > 1) { confOption.RestrictServices = confOption.RestrictServices.Replace(";", ""); };
+                // separator.
+                confOption.SmsOriginator = confOption.SmsOriginator.Replace(";", "");
+                confOption.RestrictCountry = confOption.RestrictCountry.Replace(";", "");
+                confOption.RestrictServices = confOption.RestrictServices.Replace(";", "");
 
                 log.Debug("Properties updated");
                 return true;
