@@ -77,7 +77,7 @@ namespace Nest
             {
                 string found = null;
                 var exists = id != null && Bucket<T>(index).TryGetValue(id, out found);
-                return new GetResponse<T> { Found = exists, Source = exists ? JsonConvert.DeserializeObject<T>(found, json) : null };
+                return new GetResponse<T> { Source = exists ? JsonConvert.DeserializeObject<T>(found, json) : null };
             }
         }
 
@@ -215,7 +215,6 @@ namespace Nest
 
     public class GetResponse<T> : Response where T : class
     {
-        public bool Found { get; internal set; }
         public T Source { get; internal set; }
     }
 
