@@ -134,7 +134,12 @@ namespace ws.velbeto.com.models
                             .Index(ElsBasics.LogAliasW));
 
                 log.Debug("INFO: " + response.ToString());
-
+                if (!response.IsValid)
+                {
+                    res = "Not OK: " + response.ServerError;
+                    log.Error(res);
+                    return false;
+                }
 
                 res = "OK";
                 return true;

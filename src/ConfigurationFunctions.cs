@@ -188,6 +188,8 @@ namespace ws.velbeto.com.models
 
                 // Semicolons are stripped because CreateFilterOptionsLine uses ';' as its field
                 // separator.
+                confOption.CustomerId = confOption.CustomerId.Replace(";", "");
+                confOption.SmsShortId = confOption.SmsShortId.Replace(";", "");
                 confOption.SmsOriginator = confOption.SmsOriginator.Replace(";", "");
                 confOption.RestrictCountry = confOption.RestrictCountry.Replace(";", "");
                 confOption.RestrictServices = confOption.RestrictServices.Replace(";", "");

@@ -400,12 +400,15 @@ namespace ws.velbeto.com.models
                     return null;
                 }
 
-                // The change is logged as successful before the document is indexed, and the index
-                // response is only written to the debug log, not checked.
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "ADD", "SYSTEM", true, "ADD Contact", Contact, out res);
                 // Store in ELS
                 var indexResponse = client.Index(Contact, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + indexResponse.ToString());
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "ADD", "SYSTEM", indexResponse.IsValid, "ADD Contact", Contact, out res);
+                if (!indexResponse.IsValid)
+                {
+                    res = "Not OK: " + indexResponse.ServerError;
+                    return null;
+                }
 
                 res = "OK";
                 return Contact;
@@ -445,11 +448,16 @@ namespace ws.velbeto.com.models
 
                 orig.ApprovalToken = NewApprovalToken();
                 orig.ApprovalCounter = 0;
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", true, "Request new approval token", orig, out res);
 
                 // Store in ELS
                 var indexResponse = client.Index(orig, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + indexResponse.ToString());
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", indexResponse.IsValid, "Request new approval token", orig, out res);
+                if (!indexResponse.IsValid)
+                {
+                    res = "Not OK: " + indexResponse.ServerError;
+                    return null;
+                }
 
                 res = "OK";
                 return orig;
@@ -513,10 +521,15 @@ namespace ws.velbeto.com.models
                 if(Contact.ApprovalCounter == 0) Contact.ApprovalCounter = 0;
                 orig.LastChange = DateTime.Now;
 
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", true, "UPDATE Contact", orig, out res);
                 // Store in ELS
                 var indexResponse = ElsBasics.getClient().Index(orig, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + indexResponse.ToString());
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", indexResponse.IsValid, "UPDATE Contact", orig, out res);
+                if (!indexResponse.IsValid)
+                {
+                    res = "Not OK: " + indexResponse.ServerError;
+                    return null;
+                }
 
                 return orig;
             }

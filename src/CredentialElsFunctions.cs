@@ -389,10 +389,15 @@ namespace ws.velbeto.com.models
                     }
                 }
 
-                ApiLogElsFunctions.AddApiLog(ao.SubscriptionId, "ADD", "SYSTEM", true, "ADD CREDENTIAL", ao, out res);
-
                 var index = client.Index(ao, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + index);
+
+                ApiLogElsFunctions.AddApiLog(ao.SubscriptionId, "ADD", "SYSTEM", index.IsValid, "ADD CREDENTIAL", ao, out res);
+                if (!index.IsValid)
+                {
+                    res = "Not OK: " + index.ServerError;
+                    return null;
+                }
                 res = "OK";
 
                 // NewEntries sind erst nach ELS Refresh verfügbar 
@@ -428,16 +433,17 @@ namespace ws.velbeto.com.models
                 }
 
                 if (ao.AuthenticationType != -1) { existingEntry.AuthenticationType = ao.AuthenticationType; }
-                if (ao.ApiKey != null) { existingEntry.ApiKey = ao.ApiKey; }
-                if (ao.UserId != null) { existingEntry.UserId = ao.UserId; }
+                // lowercased and hashed as in AddCredential
+                if (ao.ApiKey != null) { existingEntry.ApiKey = ao.ApiKey.ToLower(); }
+                if (ao.UserId != null) { existingEntry.UserId = ao.UserId.ToLower(); }
                 if (ao.Secret != null)
                 {
-                    existingEntry.Secret = ao.Secret;
+                    existingEntry.Secret = ao.SecretHashed ? ioClasses.WsEncryption.hashSha256string(ao.Secret) : ao.Secret;
                     existingEntry.SecretHashed = ao.SecretHashed;
                 }
                 if (ao.ChargeTo != null) { existingEntry.ChargeTo = ao.ChargeTo; }
                 if (ao.Name != null) { existingEntry.Name = ao.Name; }
-                if (ao.SubscriptionId != null) { existingEntry.SubscriptionId = ao.SubscriptionId; }
+                if (ao.SubscriptionId != null) { existingEntry.SubscriptionId = ao.SubscriptionId.ToLower(); }
 
                 if (ao.DayLimit > -2) { existingEntry.DayLimit = ao.DayLimit; }
                 if (ao.MonthLimit > -2) { existingEntry.MonthLimit = ao.MonthLimit; }
@@ -451,13 +457,17 @@ namespace ws.velbeto.com.models
 
                 existingEntry.LastChange = DateTime.Now;
 
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", true, "UPDATE Contact", existingEntry, out res);
-
-
                 ElasticClient client = ElsBasics.getClient();
 
                 var index = client.Index(existingEntry, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + index);
+
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", index.IsValid, "UPDATE Contact", existingEntry, out res);
+                if (!index.IsValid)
+                {
+                    res = "Not OK: " + index.ServerError;
+                    return null;
+                }
 
                 System.Threading.Thread.Sleep(_DefaultValues.AddRefreshWaitMs);
                 return existingEntry;

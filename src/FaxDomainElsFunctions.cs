@@ -328,13 +328,11 @@ namespace ws.velbeto.com.models
 
                     return null;
                 }
-                // The success audit entry is written before indexing, so it exists even if the
-                // index call then fails.
-                ApiLogElsFunctions.AddApiLog(inputValue.SubscriptionId, "ADD", "SYSTEM", true, "ADD FaxDomain", inputValue, out res);
-
                 var response = client.Index(inputValue, i => i
                     .Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + response.ToString());
+                // The audit entry records whether the index call succeeded.
+                ApiLogElsFunctions.AddApiLog(inputValue.SubscriptionId, "ADD", "SYSTEM", response.IsValid, "ADD FaxDomain", inputValue, out res);
                 res = "Overwritten";
                 if (response.Created) { res = "OK Created"; }
                 // An invalid response makes the method return null, with res set to the server
@@ -382,12 +380,13 @@ namespace ws.velbeto.com.models
                 }
 
                 var client = ElsBasics.getClient();
-                // Compares names before the merge below; an empty inputValue.Domain keeps the name.
-                if (inputValue.Domain != "" && fou.Domain != inputValue.Domain)
+                // Lowercased as in AddFaxDomain, so term lookups and the uniqueness check find it.
+                inputValue.Domain = inputValue.Domain?.ToLower();
+                // Compares names before the merge below; an empty or null inputValue.Domain keeps the name.
+                if (!string.IsNullOrEmpty(inputValue.Domain) && fou.Domain != inputValue.Domain)
                 {
                     int change = 0;
-                    // Matches individuals on the stored, already lowercased name. The new name is
-                    // not lowercased here.
+                    // Matches individuals on the stored, already lowercased name.
                     foreach (var item in FaxIndividualElsFunctions.GetAllFaxIndividuals(out res).Where(O => O.FaxDomain == fou.Domain).ToList())
                     {
                         item.FaxDomain = inputValue.Domain;
@@ -398,10 +397,10 @@ namespace ws.velbeto.com.models
                     log.Info("Update: " + change.ToString() + " individuals");
                 }
 
-                // An empty string means "leave unchanged". Limits below -2 mean the same. For
+                // An empty or null string means "leave unchanged". Limits below -2 mean the same. For
                 // example, DayLimit -3 keeps the old value, while -2 is stored.
-                if (inputValue.SubscriptionId != "") { fou.SubscriptionId = inputValue.SubscriptionId; }
-                if (inputValue.Domain != "") { fou.Domain = inputValue.Domain; }
+                if (!string.IsNullOrEmpty(inputValue.SubscriptionId)) { fou.SubscriptionId = inputValue.SubscriptionId.ToLower(); }
+                if (!string.IsNullOrEmpty(inputValue.Domain)) { fou.Domain = inputValue.Domain; }
                 if (inputValue.DayLimit > -2) { fou.DayLimit = inputValue.DayLimit; }
                 if (inputValue.MonthLimit > -2) { fou.MonthLimit = inputValue.MonthLimit; }
                 // DateTime.Now is local server time, not UTC.
@@ -413,9 +412,14 @@ namespace ws.velbeto.com.models
                     log.Error("Update config properties not working!");
                 }
 
-                ApiLogElsFunctions.AddApiLog(inputValue.SubscriptionId, "UPDATE", "SYSTEM", true, "UPDATE FaxDomain", fou, out res);
                 var response = client.Index(fou, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + response.ToString());
+                ApiLogElsFunctions.AddApiLog(inputValue.SubscriptionId, "UPDATE", "SYSTEM", response.IsValid, "UPDATE FaxDomain", fou, out res);
+                if (!response.IsValid)
+                {
+                    res = "Not OK: " + response.ServerError;
+                    return null;
+                }
                 Thread.Sleep(_DefaultValues.AddRefreshWaitMs);
                 return fou;
             }

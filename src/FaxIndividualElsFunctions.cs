@@ -109,7 +109,7 @@ namespace ws.velbeto.com.models
 
             // Falls back to treating domainId as the domain name itself when no domain entry has
             // that id. This lets callers pass either the id or the name.
-            string FaxDomain = domainId;
+            string FaxDomain = domainId.ToLower();
 
             FaxDomainEntry faxDomain = FaxDomainElsFunctions.GetFaxDomain(domainId, out res);
             if (faxDomain != null)
@@ -275,7 +275,7 @@ namespace ws.velbeto.com.models
                         // the id.
                         FaxDomainEntry faxDomain = FaxDomainElsFunctions.GetFaxDomain(domainId, out res);
                         // No domain with that id (or already deleted): domainId is the domain name.
-                        string FaxDomain = faxDomain != null ? faxDomain.Domain : domainId;
+                        string FaxDomain = faxDomain != null ? faxDomain.Domain : domainId.ToLower();
                         foreach (FaxIndividualEntry resultEntry in resultList)
                         {
                             if (resultEntry.FaxDomain == FaxDomain)
@@ -329,10 +329,10 @@ namespace ws.velbeto.com.models
 
                 if (ElsClient.Delete<FaxIndividualEntry>(Id, d => d.Index(ElsBasics.ConfigAliasW)).Found)
                 {
-                    res = "OK";
                     // The audit log receives the full deleted entry. The failure paths log only
                     // the id.
                     ApiLogElsFunctions.AddApiLog(SubscriptionId, "DELETE", "SYSTEM", true, "DELETE OK", Result, out res);
+                    res = "OK";
                     Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
                 }
@@ -441,12 +441,16 @@ namespace ws.velbeto.com.models
                 }
 
 
-                // The successful add is written to the audit log before the document is indexed.
-                // The index response is only logged, not checked.
-                ApiLogElsFunctions.AddApiLog(myData.SubscriptionId, "ADD", "SYSTEM", true, "ADD FaxIndividual", myData, out res);
-
                 var response = ElsClient.Index<FaxIndividualEntry>(myData, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + response.ToString());
+
+                // The audit log records whether the document was indexed.
+                ApiLogElsFunctions.AddApiLog(myData.SubscriptionId, "ADD", "SYSTEM", response.IsValid, "ADD FaxIndividual", myData, out res);
+                if (!response.IsValid)
+                {
+                    res = "Not OK: " + response.ServerError;
+                    return null;
+                }
 
                 // Waits so the new document becomes visible to reads that follow, including the
                 // duplicate checks of a later add.
@@ -488,8 +492,9 @@ namespace ws.velbeto.com.models
                     return null;
                 }
 
+                // Lowercased as in AddFaxIndividual, for the exact term lookups.
                 if (!String.IsNullOrEmpty(myData.EmailUserPart))
-                    updateEntry.EmailUserPart = myData.EmailUserPart;
+                    updateEntry.EmailUserPart = myData.EmailUserPart.ToLower();
                 // A limit of -2 or lower means "leave unchanged". Values of -1 and above, such as
                 // -1 or 0, are written. For example, DayLimit -1 replaces a stored 50, while -2
                 // keeps the 50.
@@ -508,15 +513,20 @@ namespace ws.velbeto.com.models
                     log.Error("Update config properties not working!");
                 }
 
-                // The audit entry is logged under the caller's SubscriptionId, not the stored one.
-                // It may be null or empty if the caller omitted it.
-                ApiLogElsFunctions.AddApiLog(myData.SubscriptionId, "UPDATE", "SYSTEM", true, "UPDATE FaxIndividual", updateEntry, out res);
-
                 var ElsClient = ElsBasics.getClient();
                 // Index with an existing id replaces the whole document, so updateEntry must carry
                 // every stored field. That is why it is loaded first and then modified.
                 var response = ElsClient.Index<FaxIndividualEntry>(updateEntry, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + response.ToString());
+
+                // The audit entry is logged under the caller's SubscriptionId, not the stored one.
+                // It may be null or empty if the caller omitted it.
+                ApiLogElsFunctions.AddApiLog(myData.SubscriptionId, "UPDATE", "SYSTEM", response.IsValid, "UPDATE FaxIndividual", updateEntry, out res);
+                if (!response.IsValid)
+                {
+                    res = "Not OK: " + response.ServerError;
+                    return null;
+                }
 
                 // Waits for the refresh, as after an add.
                 System.Threading.Thread.Sleep(_DefaultValues.AddRefreshWaitMs);

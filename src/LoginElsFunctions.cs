@@ -248,7 +248,7 @@ namespace ws.velbeto.com.models
                 List<LoginEntry> someItems = ElsBasics.getClient("").Search<LoginEntry>(s =>
                             s.Index(ElsBasics.ConfigAliasR)
                                 .From(0)
-                                .Size(5)
+                                .Size(10000)
                                 .Query(q =>
                                             q.Term(p => p.Type, type)
                                         )
@@ -391,8 +391,8 @@ namespace ws.velbeto.com.models
 
                 if (client.Delete<LoginEntry>(Id, d => d.Index(ElsBasics.ConfigAliasW)).Found)
                 {
-                    res = "OK";
                     ApiLogElsFunctions.AddApiLog(callerApp, "DELETE", "SYSTEM", true, "DELETE OK", entry, out res);
+                    res = "OK";
                     System.Threading.Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
                 }
@@ -541,14 +541,19 @@ namespace ws.velbeto.com.models
 
                 }
 
-                // --------------------------------------------------------------------------------------
-                // do not write txid to audit -> no userid available
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "ADD", "SYSTEM", true, "ADD Login", entry, out res);
-                // --------------------------------------------------------------------------------------
-
                 // write Login 
                 var r = client.Index<LoginEntry>(entry, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + r.ToString());
+
+                // --------------------------------------------------------------------------------------
+                // do not write txid to audit -> no userid available
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "ADD", "SYSTEM", r.IsValid, "ADD Login", entry, out res);
+                // --------------------------------------------------------------------------------------
+                if (!r.IsValid)
+                {
+                    res = "Not OK: " + r.ServerError;
+                    return null;
+                }
                 res = "OK";
 
                 return entry;
@@ -584,15 +589,16 @@ namespace ws.velbeto.com.models
                     return null;
                 }
 
+                // hashed and encrypted as in AddLogin
                 if (entry.Login != null)
                 {
-                    existingEntry.Login = entry.Login;
+                    existingEntry.Login = existingEntry.Type == 1 ? crypto.hashForElsString(entry.Login.Trim().ToLower()) : entry.Login;
                 }
 
                 // do not overwrite password with null
                 if (entry.Password != null)
                 {
-                    existingEntry.Password = entry.Password;
+                    existingEntry.Password = string.IsNullOrEmpty(entry.Password) ? null : crypto.EncryptString(entry.Password, PassPhraseEncryption);
                 }
 
                 if (entry.IndividualId != null)
@@ -647,13 +653,18 @@ namespace ws.velbeto.com.models
 
                 existingEntry.LastChange = System.DateTime.Now; // current server time
 
-                // --------------------------------------------------------------------------------------
-                // do not write txid to audit -> no userid available
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", true, "UPDATE Login", existingEntry, out res);
-                // --------------------------------------------------------------------------------------
-
                 var r = ElsBasics.getClient("").Index<LoginEntry>(existingEntry, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + r.ToString());
+
+                // --------------------------------------------------------------------------------------
+                // do not write txid to audit -> no userid available
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", r.IsValid, "UPDATE Login", existingEntry, out res);
+                // --------------------------------------------------------------------------------------
+                if (!r.IsValid)
+                {
+                    res = "Not OK: " + r.ServerError;
+                    return null;
+                }
                 return existingEntry;
             }
             catch (Exception ex)

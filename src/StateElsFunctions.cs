@@ -148,7 +148,7 @@ namespace ws.velbeto.com.models
                 var cl = ElsBasics.getClientNonCamel();
                 // JsonConvert.ToString quotes and escapes the id, so quotes in the caller's value
                 // cannot break out of the raw query string.
-                string queryDslstring = @"{""bool"": {""must"":[ {""match"": {""CounterId"": " 
+                string queryDslstring = @"{""bool"": {""must"":[ {""term"": {""CounterId.raw"": " 
                                         + JsonConvert.ToString(counterID) 
                                         + @"}},{""range"": {""Submited"": {""from"": ""now/d""}}} ]}}";
                 var s = cl.Count<State>(so => so.Index(ElsBasics.StateAliasR)

@@ -282,10 +282,10 @@ namespace ws.velbeto.com.models
 
                 if (response3.Found)
                 {
-                    res = "OK";
                     // The whole deleted document is passed as log content, so its type name
                     // becomes the log ApiType.
                     ApiLogElsFunctions.AddApiLog(contactName, "DELETE", "SYSTEM", true, "DELETE OK", response, out res);
+                    res = "OK";
                     System.Threading.Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
                 }
@@ -364,8 +364,8 @@ namespace ws.velbeto.com.models
                         ;
 
                 // The duplicate check and the later index write are separate calls, so two
-                // concurrent adds with one id can both pass.
-                if (response2.Total > 0)
+                // concurrent adds with one id can both pass. A failed check refuses the add.
+                if (!response2.IsValid || response2.Total > 0)
                 {
                     ApiLogElsFunctions.AddApiLog(entry.Id, "ADD", "SYSTEM", false, "SubscriptionId already exists", entry, out res);
 
@@ -376,15 +376,19 @@ namespace ws.velbeto.com.models
                     return null;
                 }
 
-                // Create log entry
-                ApiLogElsFunctions.AddApiLog(entry.Id, "ADD", "SYSTEM", true, "ADD new Subscription", entry, out res);
-
                 // write document
                 var response4 = client.Index<SubscriptionEntry>(entry, i => i
                             .Index(ElsBasics.ConfigAliasW));
 
-                // The index response is only logged; res is "OK" even if the write failed.
                 log.Debug("INFO: " + response4.ToString());
+
+                // Create log entry
+                ApiLogElsFunctions.AddApiLog(entry.Id, "ADD", "SYSTEM", response4.IsValid, "ADD new Subscription", entry, out res);
+                if (!response4.IsValid)
+                {
+                    res = "Not OK: " + response4.ServerError;
+                    return null;
+                }
 
                 // return 
                 res = "OK";
@@ -476,14 +480,19 @@ namespace ws.velbeto.com.models
                 // Update time
                 dbEntry.LastChange = System.DateTime.Now;
 
-                // Create log entry
-                ApiLogElsFunctions.AddApiLog(Id, "UPDATE", "SYSTEM", true, "UPDATE Contact", dbEntry, out res);
-
                 // 4. Write document
                 var response4 = ElsBasics.getClient("").Index<SubscriptionEntry>(dbEntry, i => i
                             .Index(ElsBasics.ConfigAliasW));
 
                 log.Debug("INFO: " + response4.ToString());
+
+                // Create log entry
+                ApiLogElsFunctions.AddApiLog(Id, "UPDATE", "SYSTEM", response4.IsValid, "UPDATE Contact", dbEntry, out res);
+                if (!response4.IsValid)
+                {
+                    res = "Not OK: " + response4.ServerError;
+                    return null;
+                }
 
 
                 // return updated subscription

@@ -268,6 +268,11 @@ namespace ws.velbeto.com.models
                             .Index(ElsBasics.ConfigAliasW));
 
                 log.Debug("INFO: " + s.ToString());
+                if (!s.IsValid)
+                {
+                    res = "Not OK: " + s.ServerError;
+                    return null;
+                }
                     res = "OK";
                 return entry;
             }
@@ -320,6 +325,11 @@ namespace ws.velbeto.com.models
                             .Index(ElsBasics.ConfigAliasW));
 
                 log.Debug("INFO: " + s.ToString());
+                if (!s.IsValid)
+                {
+                    res = "Not OK: " + s.ServerError;
+                    return null;
+                }
                 return entry;
             }
             catch (Exception m)

@@ -19,6 +19,10 @@ namespace Backend.Tests
             Assert.Equal("DEAT", stored.RestrictCountry);
             Assert.Equal(3, stored.MaxMulti);
             Assert.Equal(0, stored.ForceUnicode);
+
+            Assert.True(ConfigurationFunctions.UpdateConfigOptions(stored, new ConfigurationOptions { CustomerId = "c;1", SmsShortId = "s;1" }));
+            Assert.Equal("c1", stored.CustomerId);
+            Assert.Equal("s1", stored.SmsShortId);
         }
 
         [Fact]

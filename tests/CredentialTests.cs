@@ -53,6 +53,11 @@ namespace Backend.Tests
             Assert.Equal("", stored.ConfigOptions.DlrWebUrl);
             Assert.Equal("", stored.ConfigOptions.DlrWebAuth);
 
+            // a new user id is lowercased and a new secret hashed, as on add
+            CredentialElsFunctions.UpdateCredential(user.Id, new CredentialEntry { UserId = "New.User", Secret = "neu", SecretHashed = true }, out res);
+            Assert.Equal("new.user", CredentialElsFunctions.GetCredential(user.Id).UserId);
+            Assert.Equal(ioClasses.WsEncryption.hashSha256string("neu"), CredentialElsFunctions.GetCredential(user.Id).Secret);
+
             Assert.True(CredentialElsFunctions.RemoveCredentialById(key.Id, out res));
             Assert.Equal("OK", res);
             Assert.Null(CredentialElsFunctions.GetCredential(key.Id));

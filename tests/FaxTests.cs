@@ -57,6 +57,12 @@ namespace Backend.Tests
             Assert.Equal("fax.example.org", FaxIndividualElsFunctions.GetFaxIndividual(user.Id, out res).FaxDomain);
             Assert.Single(FaxIndividualElsFunctions.GetFaxIndividualByDomain(domain.Id, out res));
 
+            // a null name and subscription keep both; a mixed-case rename is lowercased
+            FaxDomainElsFunctions.UpdateFaxDomain(domain.Id, new FaxDomainEntry { Domain = null, SubscriptionId = null }, out res);
+            FaxDomainElsFunctions.UpdateFaxDomain(domain.Id, new FaxDomainEntry { Domain = "Fax.Example.NET" }, out res);
+            Assert.Equal("fax.example.net", FaxDomainElsFunctions.GetFaxDomain(domain.Id, out res).Domain);
+            Assert.Equal(domain.Id, Assert.Single(FaxDomainElsFunctions.GetFaxDomainBySubscription("sub-1", out res)).Id);
+
             // a remove takes them with it
             Assert.True(FaxDomainElsFunctions.RemoveFaxDomainById(domain.Id, out res));
             Assert.Empty(FaxIndividualElsFunctions.GetAllFaxIndividuals(out res));
@@ -90,6 +96,8 @@ namespace Backend.Tests
             Assert.Equal(50, stored.MonthLimit);
             Assert.Equal("sales", stored.EmailUserPart);
             Assert.Equal(0, stored.DayLimit);
+            FaxIndividualElsFunctions.UpdateFaxIndividual(user.Id, new FaxIndividualEntry { EmailUserPart = "Info" }, out res);
+            Assert.Equal("info", FaxIndividualElsFunctions.GetFaxIndividual(user.Id, out res).EmailUserPart);
 
             Assert.True(FaxIndividualElsFunctions.RemoveFaxIndividualById(user.Id, "", out res));
             Assert.Equal("OK", res);

@@ -24,6 +24,9 @@ namespace Backend.Tests
 
             LoginElsFunctions.UpdateLogin(added.Id, new LoginEntry { ProfileName = "Alice" }, out res);
             Assert.Equal("Alice", LoginElsFunctions.CheckLogin("alice.smith", "secret-1", out res).ProfileName);
+            // a new login and password are hashed and encrypted as on add
+            LoginElsFunctions.UpdateLogin(added.Id, new LoginEntry { Login = "Alice.Jones", Password = "secret-3" }, out res);
+            Assert.Equal(added.Id, LoginElsFunctions.CheckLogin("alice.jones", "secret-3", out res).Id);
 
             Assert.True(LoginElsFunctions.RemoveLoginById(added.Id, out res));
             Assert.Null(LoginElsFunctions.GetLoginById(added.Id));
@@ -48,6 +51,9 @@ namespace Backend.Tests
 
             Assert.Null(LoginElsFunctions.AddLogin(new LoginEntry { Type = 2, ExtProviderId = "ext-42" }, out res));
             Assert.Equal("Login already exists!", res);
+
+            for (int i = 0; i < 5; i++) LoginElsFunctions.AddLogin(new LoginEntry { Type = 2, ExtProviderId = "ext-" + i }, out res);
+            Assert.Equal(6, LoginElsFunctions.SearchLoginByType(2).Count);
         }
 
         [Fact]

@@ -28,6 +28,7 @@ namespace Backend.Tests
             StateElsFunctions.CreateState("key-1");
             StateElsFunctions.CreateState("key-1");
             StateElsFunctions.CreateState("key-2");
+            StateElsFunctions.CreateState("KEY-1");
             WriteState(new State("key-1") { Submited = DateTime.Now.AddDays(-8) });
 
             Assert.True(StateElsFunctions.CheckOverDayLimit("key-1", -1, out string info));
