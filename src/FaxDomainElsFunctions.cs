@@ -26,36 +26,34 @@ namespace ws.velbeto.com.models
         {
             try
             {
-                var test = ElsBasics.getClient(elsUrls).Search<FaxDomainEntry>(s => s
+                var response = ElsBasics.getClient(elsUrls).Search<FaxDomainEntry>(s => s
                     .Index(ElsBasics.ConfigAliasR)
                     .From(0)
                     .Size(10000)
                     .SortAscending(p => p.Domain)
                     .Query(q => q
                         .MatchAll()));
-                // The local named log hides the static logger, so the class logger has to be named
-                // in full on the lines below.
-                var log = test.Documents.ToList();
+                var domains = response.Documents.ToList();
 
                 // ToList never returns null, so an empty index reaches this branch with a count of
                 // 0.
-                if (log != null)
+                if (domains != null)
                 {
-                    res = ("Number of all entries: " + log.Count().ToString());
-                    FaxDomainElsFunctions.log.Debug(res);
-                    return log;
+                    res = ("Number of all entries: " + domains.Count().ToString());
+                    log.Debug(res);
+                    return domains;
                 }
                 else
                 {
                     res = "Nothing found";
-                    FaxDomainElsFunctions.log.Debug(res);
+                    log.Debug(res);
                     return null;
                 }
             }
             catch (Exception ex)
             {
                 res = "NOT READY: " + ex.Message;
-                FaxDomainElsFunctions.log.Error(res);
+                log.Error(res);
                 return null;
             }
         }
@@ -69,38 +67,37 @@ namespace ws.velbeto.com.models
             if (string.IsNullOrEmpty(subscriptionId))
             {
                 res = "Missing parameter value!";
-                FaxDomainElsFunctions.log.Error(res);
+                log.Error(res);
                 return null;
             }
 
             try
             {
-                var client1 = ElsBasics.getClient();
                 // Stored subscription ids are lowercased by AddFaxDomain, so the key is lowercased
                 // to match them exactly.
-                var key1 = subscriptionId.ToLower();
+                subscriptionId = subscriptionId.ToLower();
 
                 // If GetAllFaxDomains returns null, Where throws and the catch below reports "NOT
                 // READY:".
-                var tmp = GetAllFaxDomains(out res).Where(O => O.SubscriptionId == key1).ToList();
+                var domains = GetAllFaxDomains(out res).Where(domain => domain.SubscriptionId == subscriptionId).ToList();
 
-                if (tmp != null)
+                if (domains != null)
                 {
-                    res = ("Number of all entries: " + tmp.Count().ToString());
-                    FaxDomainElsFunctions.log.Debug(res);
-                    return tmp;
+                    res = ("Number of all entries: " + domains.Count().ToString());
+                    log.Debug(res);
+                    return domains;
                 }
                 else
                 {
                     res = "Nothing found";
-                    FaxDomainElsFunctions.log.Debug(res);
+                    log.Debug(res);
                     return null;
                 }
             }
             catch (Exception ex)
             {
                 res = "NOT READY: " + ex.Message;
-                FaxDomainElsFunctions.log.Error(res);
+                log.Error(res);
                 return null;
             }
         }
@@ -114,34 +111,33 @@ namespace ws.velbeto.com.models
             if (string.IsNullOrEmpty(Id))
             {
                 res = "Missing parameter value!";
-                FaxDomainElsFunctions.log.Error(res);
+                log.Error(res);
                 return null;
             }
 
             try
             {
-                var client1 = ElsBasics.getClient();
-                var source = client1.Get<FaxDomainEntry>(g => g
+                var source = ElsBasics.getClient().Get<FaxDomainEntry>(g => g
                     .Index(ElsBasics.ConfigAliasR)
                     .Id(Id)).Source;
 
                 if (source != null)
                 {
                     res = ("Found faxdomain: " + source.Domain);
-                    FaxDomainElsFunctions.log.Debug(res);
+                    log.Debug(res);
                     return source;
                 }
                 else
                 {
                     res = "Nothing found";
-                    FaxDomainElsFunctions.log.Debug(res);
+                    log.Debug(res);
                     return null;
                 }
             }
             catch (Exception ex)
             {
                 res = "NOT READY: " + ex.Message;
-                FaxDomainElsFunctions.log.Error(res);
+                log.Error(res);
                 return null;
             }
         }
@@ -171,13 +167,13 @@ namespace ws.velbeto.com.models
 
                 if (source == null)
                 {
-                    FaxDomainElsFunctions.log.Info("FaxDomain not found!");
+                    log.Info("FaxDomain not found!");
                     res = "DOMAIN NOT FOUND";
                     return null;
                 }
                 else
                 {
-                    FaxDomainElsFunctions.log.Debug("FOUND DOMAIN: " + source.Id);
+                    log.Debug("FOUND DOMAIN: " + source.Id);
                     res = "OK FOUND";
                     return source;
                 }
@@ -185,7 +181,7 @@ namespace ws.velbeto.com.models
             catch (Exception ex)
             {
                 res = "NOT READY: " + ex.Message;
-                FaxDomainElsFunctions.log.Error(res);
+                log.Error(res);
                 return null;
             }
         }
@@ -229,8 +225,8 @@ namespace ws.velbeto.com.models
                 }
                 else { subscriptionId = data.SubscriptionId; }
 
-                var findKey = client.Delete<FaxDomainEntry>(Id, d => d.Index(ElsBasics.ConfigAliasW));
-                if (findKey.Found)
+                var deleteResponse = client.Delete<FaxDomainEntry>(Id, d => d.Index(ElsBasics.ConfigAliasW));
+                if (deleteResponse.Found)
                 {
                     // Cascades the delete to every fax individual under this domain, and only once
                     // the domain delete has succeeded.
@@ -362,7 +358,7 @@ namespace ws.velbeto.com.models
         {
             try
             {
-                FaxDomainEntry fou;
+                FaxDomainEntry existingEntry;
                 res = "";
                 if (inputValue == null || string.IsNullOrEmpty(Id))
                 {
@@ -371,8 +367,8 @@ namespace ws.velbeto.com.models
                     return null;
                 }
 
-                fou = GetFaxDomain(Id, out res);
-                if (fou == null)
+                existingEntry = GetFaxDomain(Id, out res);
+                if (existingEntry == null)
                 {
                     res = "FaxDomain does not exists!";
                     log.Error(res);
@@ -383,15 +379,15 @@ namespace ws.velbeto.com.models
                 // Lowercased as in AddFaxDomain, so term lookups and the uniqueness check find it.
                 inputValue.Domain = inputValue.Domain?.ToLower();
                 // Compares names before the merge below; an empty or null inputValue.Domain keeps the name.
-                if (!string.IsNullOrEmpty(inputValue.Domain) && fou.Domain != inputValue.Domain)
+                if (!string.IsNullOrEmpty(inputValue.Domain) && existingEntry.Domain != inputValue.Domain)
                 {
                     int change = 0;
                     // Matches individuals on the stored, already lowercased name.
-                    foreach (var item in FaxIndividualElsFunctions.GetAllFaxIndividuals(out res).Where(O => O.FaxDomain == fou.Domain).ToList())
+                    foreach (var item in FaxIndividualElsFunctions.GetAllFaxIndividuals(out res).Where(individual => individual.FaxDomain == existingEntry.Domain).ToList())
                     {
                         item.FaxDomain = inputValue.Domain;
-                        var aa = client.Index(item, i => i.Index(ElsBasics.ConfigAliasW));
-                        log.Info(string.Format("Change RESULS {0}", aa));
+                        var indexResponse = client.Index(item, i => i.Index(ElsBasics.ConfigAliasW));
+                        log.Info(string.Format("Change RESULS {0}", indexResponse));
                         change++;
                     }
                     log.Info("Update: " + change.ToString() + " individuals");
@@ -399,29 +395,29 @@ namespace ws.velbeto.com.models
 
                 // An empty or null string means "leave unchanged". Limits below -2 mean the same. For
                 // example, DayLimit -3 keeps the old value, while -2 is stored.
-                if (!string.IsNullOrEmpty(inputValue.SubscriptionId)) { fou.SubscriptionId = inputValue.SubscriptionId.ToLower(); }
-                if (!string.IsNullOrEmpty(inputValue.Domain)) { fou.Domain = inputValue.Domain; }
-                if (inputValue.DayLimit > -2) { fou.DayLimit = inputValue.DayLimit; }
-                if (inputValue.MonthLimit > -2) { fou.MonthLimit = inputValue.MonthLimit; }
+                if (!string.IsNullOrEmpty(inputValue.SubscriptionId)) { existingEntry.SubscriptionId = inputValue.SubscriptionId.ToLower(); }
+                if (!string.IsNullOrEmpty(inputValue.Domain)) { existingEntry.Domain = inputValue.Domain; }
+                if (inputValue.DayLimit > -2) { existingEntry.DayLimit = inputValue.DayLimit; }
+                if (inputValue.MonthLimit > -2) { existingEntry.MonthLimit = inputValue.MonthLimit; }
                 // DateTime.Now is local server time, not UTC.
-                fou.LastChange = DateTime.Now;
+                existingEntry.LastChange = DateTime.Now;
 
                 // A failed merge of config options is only logged. The domain is still saved.
-                if (!ConfigurationFunctions.UpdateFaxConfigOptions(fou.ConfigOptions, inputValue.ConfigOptions))
+                if (!ConfigurationFunctions.UpdateFaxConfigOptions(existingEntry.ConfigOptions, inputValue.ConfigOptions))
                 {
                     log.Error("Update config properties not working!");
                 }
 
-                var response = client.Index(fou, i => i.Index(ElsBasics.ConfigAliasW));
+                var response = client.Index(existingEntry, i => i.Index(ElsBasics.ConfigAliasW));
                 log.Debug("INFO: " + response.ToString());
-                ApiLogElsFunctions.AddApiLog(inputValue.SubscriptionId, "UPDATE", "SYSTEM", response.IsValid, "UPDATE FaxDomain", fou, out res);
+                ApiLogElsFunctions.AddApiLog(inputValue.SubscriptionId, "UPDATE", "SYSTEM", response.IsValid, "UPDATE FaxDomain", existingEntry, out res);
                 if (!response.IsValid)
                 {
                     res = "Not OK: " + response.ServerError;
                     return null;
                 }
                 Thread.Sleep(_DefaultValues.AddRefreshWaitMs);
-                return fou;
+                return existingEntry;
             }
             catch (Exception ex)
             {
