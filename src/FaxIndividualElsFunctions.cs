@@ -67,15 +67,13 @@ namespace ws.velbeto.com.models
 
             try
             {
-                var ElsClient = ElsBasics.getClient();
-               
                 // Subscription ids are stored lowercased by AddFaxIndividual, so the lookup value
                 // is lowercased to match. The comparison itself is exact and case-sensitive.
                 subscriptionId = subscriptionId.ToLower();
 
                 // Filters in memory over the full listing rather than querying the index by
                 // subscription.
-                var resultList = GetAllFaxIndividuals(out res).Where(O => O.SubscriptionId == subscriptionId).ToList();
+                var resultList = GetAllFaxIndividuals(out res).Where(individual => individual.SubscriptionId == subscriptionId).ToList();
 
                 if (resultList != null)
                 {
@@ -109,13 +107,13 @@ namespace ws.velbeto.com.models
 
             // Falls back to treating domainId as the domain name itself when no domain entry has
             // that id. This lets callers pass either the id or the name.
-            string FaxDomain = domainId.ToLower();
+            string domainName = domainId.ToLower();
 
             FaxDomainEntry faxDomain = FaxDomainElsFunctions.GetFaxDomain(domainId, out res);
             if (faxDomain != null)
             {
-                FaxDomain = faxDomain.Domain;
-                log.Debug("Found Domain " + FaxDomain + " for DomainID");
+                domainName = faxDomain.Domain;
+                log.Debug("Found Domain " + domainName + " for DomainID");
             }
             else
             {
@@ -126,13 +124,11 @@ namespace ws.velbeto.com.models
             {
                 var ElsClient = ElsBasics.getClient();
 
-                domainId = domainId.ToLower();
-
                 var mySearch = ElsClient.Search<FaxIndividualEntry>(s => s
                    .Index(ElsBasics.ConfigAliasR)
                    .From(0)
                    .Size(10000)
-                   .Query(q => q.Term(p => p.FaxDomain, FaxDomain)));
+                   .Query(q => q.Term(p => p.FaxDomain, domainName)));
 
                 var resultList = mySearch.Documents.ToList();
 
@@ -170,13 +166,13 @@ namespace ws.velbeto.com.models
             {
                 var ElsClient = ElsBasics.getClient();
 
-                FaxIndividualEntry Data = ElsClient.Get<FaxIndividualEntry>(g => g.Index(ElsBasics.ConfigAliasR).Id(Id))?.Source;
+                FaxIndividualEntry entry = ElsClient.Get<FaxIndividualEntry>(g => g.Index(ElsBasics.ConfigAliasR).Id(Id))?.Source;
 
-                if (Data != null)
+                if (entry != null)
                 {
-                    res = "Found FaxIndividualEntry: " + Data.EmailUserPart;
+                    res = "Found FaxIndividualEntry: " + entry.EmailUserPart;
                     log.Debug(res);
-                    return Data;
+                    return entry;
                 }
                 else
                 {
@@ -275,10 +271,10 @@ namespace ws.velbeto.com.models
                         // the id.
                         FaxDomainEntry faxDomain = FaxDomainElsFunctions.GetFaxDomain(domainId, out res);
                         // No domain with that id (or already deleted): domainId is the domain name.
-                        string FaxDomain = faxDomain != null ? faxDomain.Domain : domainId.ToLower();
+                        string domainName = faxDomain != null ? faxDomain.Domain : domainId.ToLower();
                         foreach (FaxIndividualEntry resultEntry in resultList)
                         {
-                            if (resultEntry.FaxDomain == FaxDomain)
+                            if (resultEntry.FaxDomain == domainName)
                             {
                                 // Reads go through the read alias and writes through the write
                                 // alias.
@@ -315,8 +311,8 @@ namespace ws.velbeto.com.models
 
                 // The entry is fetched before deletion so its SubscriptionId can be written to the
                 // audit log.
-                var Result = ElsClient.Get<FaxIndividualEntry>(Id, g => g.Index(ElsBasics.ConfigAliasR)).Source;
-                if (Result == null)
+                var entry = ElsClient.Get<FaxIndividualEntry>(Id, g => g.Index(ElsBasics.ConfigAliasR)).Source;
+                if (entry == null)
                 {
                     log.Error("FaxIndividual ID not found!");
                     res = "KEY NOT FOUND";
@@ -324,14 +320,14 @@ namespace ws.velbeto.com.models
                 }
                 else
                 {
-                    SubscriptionId = Result.SubscriptionId;
+                    SubscriptionId = entry.SubscriptionId;
                 }
 
                 if (ElsClient.Delete<FaxIndividualEntry>(Id, d => d.Index(ElsBasics.ConfigAliasW)).Found)
                 {
                     // The audit log receives the full deleted entry. The failure paths log only
                     // the id.
-                    ApiLogElsFunctions.AddApiLog(SubscriptionId, "DELETE", "SYSTEM", true, "DELETE OK", Result, out res);
+                    ApiLogElsFunctions.AddApiLog(SubscriptionId, "DELETE", "SYSTEM", true, "DELETE OK", entry, out res);
                     res = "OK";
                     Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
@@ -411,8 +407,8 @@ namespace ws.velbeto.com.models
                 var ElsClient = ElsBasics.getClient();
 
                 // First duplicate check: an entry with the same id already exists.
-                var ret = ElsClient.Get<FaxIndividualEntry>(myData.Id, g => g.Index(ElsBasics.ConfigAliasR)).Source;
-                if (ret != null)
+                var existingEntry = ElsClient.Get<FaxIndividualEntry>(myData.Id, g => g.Index(ElsBasics.ConfigAliasR)).Source;
+                if (existingEntry != null)
                 {
                     ApiLogElsFunctions.AddApiLog(myData.SubscriptionId, "ADD", "SYSTEM", false, "FAXINDIVIDUAL ID already exists", myData, out res);
                     res = "FAXINDIVIDUAL already exists!";
