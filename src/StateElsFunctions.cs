@@ -28,14 +28,14 @@ namespace ws.velbeto.com.models
             {
                 // One search capped at 10000 documents; any states past that are not returned, and
                 // there is no paging.
-                var d = ElsBasics.getClient(elsUrls).Search<State>(s => s
+                var response = ElsBasics.getClient(elsUrls).Search<State>(s => s
                         .Index(ElsBasics.StateAliasR)
                         .From(0).Size(10000)
                         .Query(q => q.MatchAll()));
-                if (d.Documents != null)
+                if (response.Documents != null)
                 {
-                    log.Debug("Number of all entries: " + d.Documents.Count().ToString());
-                    return d.Documents.ToList();
+                    log.Debug("Number of all entries: " + response.Documents.Count().ToString());
+                    return response.Documents.ToList();
                 }
                 else
                 {
@@ -43,9 +43,9 @@ namespace ws.velbeto.com.models
                     return null;
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("StateEntry Exception: " + m.Message);
+                log.Error("StateEntry Exception: " + ex.Message);
                 return null;
             }
         }
@@ -63,14 +63,14 @@ namespace ws.velbeto.com.models
             }
             try
             {
-                var d = ElsBasics.getClient().Search<State>(s => s
+                var response = ElsBasics.getClient().Search<State>(s => s
                         .Index(ElsBasics.StateAliasR)
                         .From(0).Size(1000)
                         .Query(q => q.Term(p => p.CounterId, counterId)));
-                if (d.Documents != null)
+                if (response.Documents != null)
                 {
-                    log.Debug("Found # of StateEntries: " + d.Documents.Count().ToString());
-                    return d.Documents.ToList();
+                    log.Debug("Found # of StateEntries: " + response.Documents.Count().ToString());
+                    return response.Documents.ToList();
                 }
                 else
                 {
@@ -78,9 +78,9 @@ namespace ws.velbeto.com.models
                     return null;
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
+                log.Error("Exception: " + ex.Message);
                 return null;
             }
         }
@@ -98,20 +98,19 @@ namespace ws.velbeto.com.models
             }
             try
             {
-                var res = ElsBasics.getClient().Get<State>(g => g.Index(ElsBasics.StateAliasR).Id(id));
-                var d = res.Source;
+                var state = ElsBasics.getClient().Get<State>(g => g.Index(ElsBasics.StateAliasR).Id(id)).Source;
 
-                if (d != null)
+                if (state != null)
                 {
-                    log.Debug("Found StateEntry: " + d.MsgTransactionId);
-                    return d;
+                    log.Debug("Found StateEntry: " + state.MsgTransactionId);
+                    return state;
                 }
                 log.Debug("Nothing found");
                 return null;
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
+                log.Error("Exception: " + ex.Message);
                 return null;
             }
         }
@@ -145,22 +144,22 @@ namespace ws.velbeto.com.models
             try
             {
                 // today including req.word count
-                var cl = ElsBasics.getClientNonCamel();
+                var client = ElsBasics.getClientNonCamel();
                 // JsonConvert.ToString quotes and escapes the id, so quotes in the caller's value
                 // cannot break out of the raw query string.
                 string queryDslstring = @"{""bool"": {""must"":[ {""term"": {""CounterId.raw"": " 
                                         + JsonConvert.ToString(counterID) 
                                         + @"}},{""range"": {""Submited"": {""from"": ""now/d""}}} ]}}";
-                var s = cl.Count<State>(so => so.Index(ElsBasics.StateAliasR)
+                var response = client.Count<State>(so => so.Index(ElsBasics.StateAliasR)
                     .Query(q => q.Raw(queryDslstring)));
 
-                if (s.ConnectionStatus.HttpStatusCode == 200)
+                if (response.ConnectionStatus.HttpStatusCode == 200)
                 {
                     // The count is strictly below the limit to pass; with limit 5, four earlier
                     // sends pass and the fifth is blocked.
-                    if (s == null || s.Count < limit)
+                    if (response.Count < limit)
                     {
-                        long count = s.Count;
+                        long count = response.Count;
                         info = String.Format("Account OK. APIKEY Counter for today: {0} Limit: {1}", count, limit);
                         log.Info(info);
                         log.Debug("Found: " + count.ToString());
@@ -176,14 +175,14 @@ namespace ws.velbeto.com.models
                 else
                 {
                     // A non-200 response is logged and treated as allowed.
-                    info = "ElasticSearch Error Exception: " + s.ConnectionStatus.ToString();
+                    info = "ElasticSearch Error Exception: " + response.ConnectionStatus.ToString();
                     log.Error(info);
                     return false;
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                info = "Exception: " + m.Message;
+                info = "Exception: " + ex.Message;
                 log.Error(info);
                 return false;
             }
@@ -214,17 +213,17 @@ namespace ws.velbeto.com.models
             try
             {
                 // week - from Monday
-                var s = ElsBasics.getClient().Count<State>(so => so.Index(ElsBasics.StateAliasR)
+                var response = ElsBasics.getClient().Count<State>(so => so.Index(ElsBasics.StateAliasR)
                     .Query(q => q.Raw(
                             @"{""bool"": {""must"":[ {""term"": {""CounterId.raw"": "
                             + JsonConvert.ToString(counterID)
                             + @"}},{""range"": {""Submited"": {""from"": ""now/w""}}} ]}}")));
 
-                if (s.ConnectionStatus.HttpStatusCode == 200)
+                if (response.ConnectionStatus.HttpStatusCode == 200)
                 {
-                    if (s == null || s.Count < limit)
+                    if (response.Count < limit)
                         {
-                            long count = s.Count;
+                            long count = response.Count;
                             log.Info(String.Format("Account OK. APIKEY Counter for today: {0} Limit: {1}", count, limit));
                             log.Debug("Found: " + count.ToString());
                             return false;
@@ -234,13 +233,13 @@ namespace ws.velbeto.com.models
                 }
                 else
                 {
-                    log.Error("ElasticSearch Error Exception: " + s.ConnectionStatus.ToString());
+                    log.Error("ElasticSearch Error Exception: " + response.ConnectionStatus.ToString());
                     return false;
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
+                log.Error("Exception: " + ex.Message);
                 return false;
             }
 
@@ -261,25 +260,25 @@ namespace ws.velbeto.com.models
             try
             {
                 // today including req.word count
-                var s = ElsBasics.getClient().Count<State>(so => so.Index(ElsBasics.StateAliasR)
+                var response = ElsBasics.getClient().Count<State>(so => so.Index(ElsBasics.StateAliasR)
                     .Query(q => q.Raw(
                             "{ 'bool': { 'must':[ {'term': {'Destination': " 
                             + JsonConvert.ToString(destination, '\'')
                             + "}},{'range': {'Submited': {'from': 'now/d'}}} ]}}")));
                 // The HTTP status is not checked here, so a failed response is judged only by its
                 // Count.
-                if (s == null || s.Count < limit)
+                if (response == null || response.Count < limit)
                 {
-                    log.Info(String.Format("Account ok. Destination Counter for today: {0} Limit: {1}", s.Count, limit));
-                    log.Debug("Found: " + s.Count.ToString());
+                    log.Info(String.Format("Account ok. Destination Counter for today: {0} Limit: {1}", response.Count, limit));
+                    log.Debug("Found: " + response.Count.ToString());
                     return false;
                 }
-                log.Info(String.Format("Account is over limit, not allowed. Destination Counter for today: {0} Limit: {1}", s.Count, limit));
+                log.Info(String.Format("Account is over limit, not allowed. Destination Counter for today: {0} Limit: {1}", response.Count, limit));
                 return true;
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
+                log.Error("Exception: " + ex.Message);
                 return false;
             }
 
@@ -299,19 +298,19 @@ namespace ws.velbeto.com.models
                     log.Error("JSON invalid format (counterID)");
                     return null;
                 }
-                var cl = ElsBasics.getClientNonCamel();
+                var client = ElsBasics.getClientNonCamel();
                 State entry = new State(counterID);
 
                 // The index response is logged only and never checked for errors.
-                var s = cl.Index(entry, i => i
+                var response = client.Index(entry, i => i
                             .Index(ElsBasics.StateAliasR));
                 
-                log.Debug("INFO: " + s.ToString());
+                log.Debug("INFO: " + response.ToString());
                 return entry;
             }
-            catch( Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: "+ m.Message);
+                log.Error("Exception: "+ ex.Message);
                 return null;
             }
         }

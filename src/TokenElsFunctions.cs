@@ -25,14 +25,14 @@ namespace ws.velbeto.com.models
         {
             try
             {
-                var d = ElsBasics.getClient(elsUrls).Search<TokenEntry>(s => s
+                var response = ElsBasics.getClient(elsUrls).Search<TokenEntry>(s => s
                         .Index(ElsBasics.ConfigAliasR)
                         .From(0).Size(10000)
                         .Query(q => q.MatchAll()));
-                if (d.Documents != null)
+                if (response.Documents != null)
                 {
-                    log.Debug("Number of all entries: " + d.Documents.Count().ToString());
-                    return d.Documents.ToList();
+                    log.Debug("Number of all entries: " + response.Documents.Count().ToString());
+                    return response.Documents.ToList();
                 }
                 else
                 {
@@ -40,9 +40,9 @@ namespace ws.velbeto.com.models
                     return null;
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("TokenEntry Exception: " + m.Message);
+                log.Error("TokenEntry Exception: " + ex.Message);
                 return null;
             }
         }
@@ -56,14 +56,14 @@ namespace ws.velbeto.com.models
             }
             try
             {
-                var d = ElsBasics.getClient().Search<TokenEntry>(s => s
+                var response = ElsBasics.getClient().Search<TokenEntry>(s => s
                         .Index(ElsBasics.ConfigAliasR)
                         .From(0).Size(1000)
                         .Query(q => q.Term(p => p.LoginId, loginId)));
-                if (d.Documents != null)
+                if (response.Documents != null)
                 {
-                    log.Debug("Found # of TokenEntries: " + d.Documents.Count().ToString());
-                    return d.Documents.ToList();
+                    log.Debug("Found # of TokenEntries: " + response.Documents.Count().ToString());
+                    return response.Documents.ToList();
                 }
                 else
                 {
@@ -71,9 +71,9 @@ namespace ws.velbeto.com.models
                     return null;
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
+                log.Error("Exception: " + ex.Message);
                 return null;
             }
         }
@@ -88,20 +88,19 @@ namespace ws.velbeto.com.models
             }
             try
             {
-                var res = ElsBasics.getClient().Get<TokenEntry>(g => g.Index(ElsBasics.ConfigAliasR).Id(token));
-                var d = res.Source;
+                var entry = ElsBasics.getClient().Get<TokenEntry>(g => g.Index(ElsBasics.ConfigAliasR).Id(token)).Source;
 
-                if (d != null)
+                if (entry != null)
                 {
-                    log.Debug("Found TokenEntry: " + d.UserDisplay);
-                    return d;
+                    log.Debug("Found TokenEntry: " + entry.UserDisplay);
+                    return entry;
                 }
                 log.Debug("Nothing found");
                 return null;
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
+                log.Error("Exception: " + ex.Message);
                 return null;
             }
         }
@@ -119,23 +118,23 @@ namespace ws.velbeto.com.models
             }
             try
             {
-                var d = ElsBasics.getClient().Search<TokenEntry>(s => s
+                var entry = ElsBasics.getClient().Search<TokenEntry>(s => s
                         .Index(ElsBasics.ConfigAliasR)
                         .From(0).Size(2)
                         .Query(q => q.Term(p => p.LoginId, loginId) &
                             q.Term(p => p.Id, token)
                             )).Documents.FirstOrDefault();
-                if (d != null)
+                if (entry != null)
                 {
-                    log.Debug("Found TokenEntry: " + d.UserDisplay);
+                    log.Debug("Found TokenEntry: " + entry.UserDisplay);
                     return true;
                 }
                 log.Debug("Nothing found");
                 return false;
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
+                log.Error("Exception: " + ex.Message);
                 return false;
             }
         }
@@ -148,32 +147,32 @@ namespace ws.velbeto.com.models
             {
                 log.Debug("Remove old Token from ELS");
 
-                var cl = ElsBasics.getClient();
+                var client = ElsBasics.getClient();
 
-                var tokens = cl.Search<TokenEntry>(s => s
+                var tokens = client.Search<TokenEntry>(s => s
                         .Index(ElsBasics.ConfigAliasR)
                         .From(0).Size(10000)
                         .Query(q => q.MatchAll())).Documents.ToList();
                 // Tokens whose Active time is more than 12 hours before now are deleted. Only the
                 // first 10000 found are examined.
                 TimeSpan age = new TimeSpan(12,0,0);
-                foreach (var is1 in tokens)
+                foreach (var token in tokens)
                 {
                     // Active is compared with DateTime.Now, so it has to be stored in local time
                     // for the age to be right.
-                    if (is1.Active.Add(age) < DateTime.Now)
+                    if (token.Active.Add(age) < DateTime.Now)
                     {
                         // Each delete goes out separately and its result is ignored, so "ALL OLD
                         // TOKENS DELETED" is reported even if some deletes fail.
-                        cl.Delete<TokenEntry>(is1, d => d.Index(ElsBasics.ConfigAliasW));
+                        client.Delete<TokenEntry>(token, d => d.Index(ElsBasics.ConfigAliasW));
                     }
                 }
                 res = "ALL OLD TOKENS DELETED";
                 return true;
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Delete query error: " + m.Message);
+                log.Error("Delete query error: " + ex.Message);
                 res = "GENERAL EXCEPTION";
                 return false;
             }
@@ -186,18 +185,18 @@ namespace ws.velbeto.com.models
             {
                 log.Debug("Remove Token from ELS");
 
-                var cl = ElsBasics.getClient();
+                var client = ElsBasics.getClient();
 
                 // The literal id "DELETEALL" wipes every token (up to 10000) instead of deleting
                 // one.
                 if (Id == "DELETEALL")
                 {
-                    foreach (var is1 in cl.Search<TokenEntry>(s => s
+                    foreach (var token in client.Search<TokenEntry>(s => s
                                                                     .Index(ElsBasics.ConfigAliasR)
                                                                     .From(0).Size(10000)
                                                                     .Query(q => q.MatchAll())).Documents.ToList())
                     {
-                        cl.Delete<TokenEntry>(is1, d => d.Index(ElsBasics.ConfigAliasW));
+                        client.Delete<TokenEntry>(token, d => d.Index(ElsBasics.ConfigAliasW));
                     }
                     res = "ALL TokenS DELETED";
                     // The sleep gives the index time to refresh, so a read that follows does not
@@ -205,14 +204,14 @@ namespace ws.velbeto.com.models
                     System.Threading.Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
                 }
-                else if (cl.Get<TokenEntry>(Id, ElsBasics.ConfigAliasR).Source == null)
+                else if (client.Get<TokenEntry>(Id, ElsBasics.ConfigAliasR).Source == null)
                 {
                     log.Error("Token ID not found!");
                     res = "KEY NOT FOUND";
                     return false;
                 }
 
-                if (cl.Delete<TokenEntry>(Id, d => d
+                if (client.Delete<TokenEntry>(Id, d => d
                                                     .Index(ElsBasics.ConfigAliasW)).Found )
                 {
                     res = "OK";
@@ -225,9 +224,9 @@ namespace ws.velbeto.com.models
                     return false;
                 }
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Delete query error: " + m.Message);
+                log.Error("Delete query error: " + ex.Message);
                 res = "GENERAL EXCEPTION";
                 return false;
             }
@@ -255,7 +254,7 @@ namespace ws.velbeto.com.models
                     res = "INVALID JSON PARAMETER";
                     return null;
                 }
-                var cl = ElsBasics.getClient();
+                var client = ElsBasics.getClient();
                 TokenEntry entry = new TokenEntry
                 {
                     LoginId = loginId,
@@ -264,22 +263,22 @@ namespace ws.velbeto.com.models
                 if (role > -2)
                     entry.Role = role;
 
-                var s = cl.Index(entry, i => i
+                var response = client.Index(entry, i => i
                             .Index(ElsBasics.ConfigAliasW));
 
-                log.Debug("INFO: " + s.ToString());
-                if (!s.IsValid)
+                log.Debug("INFO: " + response.ToString());
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + s.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
                     res = "OK";
                 return entry;
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
-                res = m.Message;
+                log.Error("Exception: " + ex.Message);
+                res = ex.Message;
                 return null;
             }
         }
@@ -318,24 +317,24 @@ namespace ws.velbeto.com.models
                 // This refresh is what keeps a token from being removed by RemoveOldTokens.
                 entry.Active = DateTime.Now;
 
-                var cl = ElsBasics.getClient();
+                var client = ElsBasics.getClient();
 
 
-                var s = cl.Index(entry, i => i
+                var response = client.Index(entry, i => i
                             .Index(ElsBasics.ConfigAliasW));
 
-                log.Debug("INFO: " + s.ToString());
-                if (!s.IsValid)
+                log.Debug("INFO: " + response.ToString());
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + s.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
                 return entry;
             }
-            catch (Exception m)
+            catch (Exception ex)
             {
-                log.Error("Exception: " + m.Message);
-                res = m.Message;
+                log.Error("Exception: " + ex.Message);
+                res = ex.Message;
                 return null;
             }
         }
