@@ -28,7 +28,7 @@ namespace ws.velbeto.com.models
             {
 
                 //Get all entries
-                var res1 = ElsBasics.getClient(elsUrls)
+                var response = ElsBasics.getClient(elsUrls)
                     .Search<SubscriptionEntry>(s => s
                     .Index(ElsBasics.ConfigAliasR)
                     .From(0)
@@ -38,7 +38,7 @@ namespace ws.velbeto.com.models
                     ));
                 // Only the first 10000 documents of the read alias are returned; anything beyond
                 // that is silently left out of the list.
-                var found = res1.Documents.ToList();
+                var found = response.Documents.ToList();
 
                 // ToList never yields null, so this branch always returns a list, possibly empty;
                 // null comes back only from the catch.
@@ -80,7 +80,7 @@ namespace ws.velbeto.com.models
             {
 
                 //Get all entries
-                var resTemp = ElsBasics.getClient(elsUrls)
+                var response = ElsBasics.getClient(elsUrls)
                     .Search<SubscriptionEntry>(s => s
                     .Index(ElsBasics.ConfigAliasR)
                     .From(0)
@@ -90,13 +90,13 @@ namespace ws.velbeto.com.models
                     ));
                 // The filtering below runs in memory over at most 10000 documents, not as a query,
                 // so entries past that limit are never matched.
-                var tempFound = resTemp.Documents.ToList();
+                var allEntries = response.Documents.ToList();
 
                 var found = new List<SubscriptionEntry>();
 
-                if (tempFound != null)
+                if (allEntries != null)
                 {
-                    foreach (var subscriptionEntry in tempFound)
+                    foreach (var subscriptionEntry in allEntries)
                     {
                         if (subscriptionEntry.AdminLoginIds != null && subscriptionEntry.AdminLoginIds.Contains(loginId))
                         {
@@ -142,16 +142,16 @@ namespace ws.velbeto.com.models
             {
                 // Get goes through the read alias; the result is null both when the id is absent
                 // and when the client gets no source back.
-                var res1 = ElsBasics.getClient("")
+                var entry = ElsBasics.getClient("")
                     .Get<SubscriptionEntry>(g => g
                     .Index(ElsBasics.ConfigAliasR)
                     .Id(Id)
                     ).Source;
 
-                if (res1 != null)
+                if (entry != null)
                 {
-                    log.Debug("Found SubscriptionEntry: " + res1.DisplayName);
-                    return res1;
+                    log.Debug("Found SubscriptionEntry: " + entry.DisplayName);
+                    return entry;
                 }
                 else
                 {
@@ -187,7 +187,7 @@ namespace ws.velbeto.com.models
                 subscriptionId = subscriptionId.ToLower();
 
                 // -- check if key ID already exists
-                var response2 = ElsBasics.getClient("")
+                var entry = ElsBasics.getClient("")
                             .Search<SubscriptionEntry>(s => s
                                     .Index(ElsBasics.ConfigAliasR)
                                     .From(0)
@@ -199,16 +199,16 @@ namespace ws.velbeto.com.models
                                     .Documents.FirstOrDefault();
 
                 // Size 2 allows a duplicate to come back, but only the first hit is returned.
-                if (response2 == null)
+                if (entry == null)
                 {
                     log.Error("subscriptionId not found!");
                     res = "KEY NOT FOUND";
                     return null;
                 }
 
-                log.Debug("FOUND KEY: " + response2.Id);
+                log.Debug("FOUND KEY: " + entry.Id);
                 res = "OK FOUND";
-                return response2;
+                return entry;
 
             }
             catch (Exception ex)
@@ -230,8 +230,8 @@ namespace ws.velbeto.com.models
             {
                 log.Debug("Remove SubscriptionEntry from ELS");
 
-                // optional contactName
-                var contactName = "";
+                // optional subscriptionId
+                var subscriptionId = "";
 
                 var client = ElsBasics.getClient("");
 
@@ -241,19 +241,19 @@ namespace ws.velbeto.com.models
 
                     // Only the first 10000 subscriptions are fetched, so one call deletes at most
                     // that many.
-                    var resp3 = client.Search<SubscriptionEntry>(s => s
+                    var searchResponse = client.Search<SubscriptionEntry>(s => s
                     .Index(ElsBasics.ConfigAliasR)
                     .From(0)
                     .Size(10000)
                     .Query(q => q
                         .MatchAll()
                     ));
-                    var foundS = resp3.Documents.ToList();
+                    var allEntries = searchResponse.Documents.ToList();
 
-                    foreach (var sEntry in foundS)
+                    foreach (var subscription in allEntries)
                     {
                         // Delete single entry
-                        client.Delete<SubscriptionEntry>(sEntry, d => d
+                        client.Delete<SubscriptionEntry>(subscription, d => d
                             .Index(ElsBasics.ConfigAliasW));
                     }
 
@@ -267,24 +267,24 @@ namespace ws.velbeto.com.models
                 }
 
                 // check if SubscriptionEntry ID exists for deletion
-                var response = client.Get<SubscriptionEntry>(Id, ElsBasics.ConfigAliasR).Source;
-                if (response == null)
+                var entry = client.Get<SubscriptionEntry>(Id, ElsBasics.ConfigAliasR).Source;
+                if (entry == null)
                 {
                     log.Error("SubscriptionId not found!");
                     res = "KEY NOT FOUND";
                     return false;
                 }
-                contactName = response.Id;
+                subscriptionId = entry.Id;
 
                 // Delete document
-                var response3 = client.Delete<SubscriptionEntry>(Id, d => d
+                var deleteResponse = client.Delete<SubscriptionEntry>(Id, d => d
                             .Index(ElsBasics.ConfigAliasW));
 
-                if (response3.Found)
+                if (deleteResponse.Found)
                 {
                     // The whole deleted document is passed as log content, so its type name
                     // becomes the log ApiType.
-                    ApiLogElsFunctions.AddApiLog(contactName, "DELETE", "SYSTEM", true, "DELETE OK", response, out res);
+                    ApiLogElsFunctions.AddApiLog(subscriptionId, "DELETE", "SYSTEM", true, "DELETE OK", entry, out res);
                     res = "OK";
                     System.Threading.Thread.Sleep(_DefaultValues.DeleteRefreshWaitMs);
                     return true;
@@ -336,7 +336,7 @@ namespace ws.velbeto.com.models
                     {
                         log.Error("SubscriptionId invalid format!");
                         res = "INVALID APIKEY PARAMETER - WRONG FORMAT";
-                        return null; ;
+                        return null;
                     }
 
                 }
@@ -353,7 +353,7 @@ namespace ws.velbeto.com.models
 
                 var client = ElsBasics.getClient("");
 
-                var response2 = client.Search<SubscriptionEntry>(s => s
+                var existing = client.Search<SubscriptionEntry>(s => s
                         .Index(ElsBasics.ConfigAliasR)
                         .From(0)
                         .Size(2)
@@ -365,28 +365,28 @@ namespace ws.velbeto.com.models
 
                 // The duplicate check and the later index write are separate calls, so two
                 // concurrent adds with one id can both pass. A failed check refuses the add.
-                if (!response2.IsValid || response2.Total > 0)
+                if (!existing.IsValid || existing.Total > 0)
                 {
                     ApiLogElsFunctions.AddApiLog(entry.Id, "ADD", "SYSTEM", false, "SubscriptionId already exists", entry, out res);
 
                     res = "Subscription or ID already exists!";
                     log.Error(res);
-                    if (response2.ServerError != null)
-                        log.Info(response2.ServerError.ToString());
+                    if (existing.ServerError != null)
+                        log.Info(existing.ServerError.ToString());
                     return null;
                 }
 
                 // write document
-                var response4 = client.Index<SubscriptionEntry>(entry, i => i
+                var response = client.Index<SubscriptionEntry>(entry, i => i
                             .Index(ElsBasics.ConfigAliasW));
 
-                log.Debug("INFO: " + response4.ToString());
+                log.Debug("INFO: " + response.ToString());
 
                 // Create log entry
-                ApiLogElsFunctions.AddApiLog(entry.Id, "ADD", "SYSTEM", response4.IsValid, "ADD new Subscription", entry, out res);
-                if (!response4.IsValid)
+                ApiLogElsFunctions.AddApiLog(entry.Id, "ADD", "SYSTEM", response.IsValid, "ADD new Subscription", entry, out res);
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + response4.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
 
@@ -480,17 +480,17 @@ namespace ws.velbeto.com.models
                 // Update time
                 dbEntry.LastChange = System.DateTime.Now;
 
-                // 4. Write document
-                var response4 = ElsBasics.getClient("").Index<SubscriptionEntry>(dbEntry, i => i
+                // Write document
+                var response = ElsBasics.getClient("").Index<SubscriptionEntry>(dbEntry, i => i
                             .Index(ElsBasics.ConfigAliasW));
 
-                log.Debug("INFO: " + response4.ToString());
+                log.Debug("INFO: " + response.ToString());
 
                 // Create log entry
-                ApiLogElsFunctions.AddApiLog(Id, "UPDATE", "SYSTEM", response4.IsValid, "UPDATE Contact", dbEntry, out res);
-                if (!response4.IsValid)
+                ApiLogElsFunctions.AddApiLog(Id, "UPDATE", "SYSTEM", response.IsValid, "UPDATE Contact", dbEntry, out res);
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + response4.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
 
