@@ -175,7 +175,7 @@ namespace ws.velbeto.com.models
         {
             try
             {
-                if (string.IsNullOrEmpty(ContactEmailQuery) || string.IsNullOrEmpty(ContactEmailQuery))
+                if (string.IsNullOrEmpty(ContactEmailQuery))
                 {
                     res = "QUERY PARAMETER MISSING";
                     return null;
@@ -516,9 +516,6 @@ namespace ws.velbeto.com.models
                 if (Contact.Remark != null) orig.Remark = Contact.Remark;
                 if (Contact.State > -2) orig.State = Contact.State;
 
-                // This touches only the incoming object, so the stored ApprovalToken and
-                // ApprovalCounter stay as they were.
-                if(Contact.ApprovalCounter == 0) Contact.ApprovalCounter = 0;
                 orig.LastChange = DateTime.Now;
 
                 // Store in ELS
