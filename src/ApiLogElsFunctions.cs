@@ -40,7 +40,7 @@ namespace ws.velbeto.com.models
                     subscriptionId = subscriptionId.ToLower();
                     // Only 100 entries are returned per call; page by raising startDocuement in
                     // steps of 100.
-                    var res1 = client.Search<ApiLogEntry>(s => s
+                    var response = client.Search<ApiLogEntry>(s => s
                         .Index(ElsBasics.LogAliasR)
                         .From(startDocuement)
                         .Size(100)
@@ -48,12 +48,12 @@ namespace ws.velbeto.com.models
                             .Term(p => p.SubscriptionId, subscriptionId)
                             )
                         );
-                    found = res1.Documents.ToList();
+                    found = response.Documents.ToList();
                 }
                 else
                 {
                     // Get all entries
-                    var res1 = client.Search<ApiLogEntry>(s => s
+                    var response = client.Search<ApiLogEntry>(s => s
                         .Index(ElsBasics.LogAliasR)
                         .From(startDocuement)
                         .Size(100)
@@ -61,7 +61,7 @@ namespace ws.velbeto.com.models
                             .Term(p => p.SubscriptionId, subscriptionId)
                             )
                         );
-                    found = res1.Documents.ToList();
+                    found = response.Documents.ToList();
                 }
 
                 if (found != null)

@@ -28,7 +28,7 @@ namespace ws.velbeto.com.models
         {
             try
             {
-                List<LoginEntry> someItems = ElsBasics.getClient(elsUrls).Search<LoginEntry>(s =>
+                List<LoginEntry> entries = ElsBasics.getClient(elsUrls).Search<LoginEntry>(s =>
                             s.Index(ElsBasics.ConfigAliasR)
                                 .From(0)
                                 .Size(10000)
@@ -37,14 +37,14 @@ namespace ws.velbeto.com.models
                                         )
                                 ).Documents.ToList();
 
-                if (someItems != null)
+                if (entries != null)
                 {
-                    log.Debug("Number of all entries: " + someItems.Count().ToString());
+                    log.Debug("Number of all entries: " + entries.Count().ToString());
 
                     // remove all passwords
-                    foreach (LoginEntry entry in someItems) entry.Password = null;
+                    foreach (LoginEntry entry in entries) entry.Password = null;
 
-                    return someItems;
+                    return entries;
                 }
 
                 log.Debug("Nothing found");
@@ -245,7 +245,7 @@ namespace ws.velbeto.com.models
 
             try
             {
-                List<LoginEntry> someItems = ElsBasics.getClient("").Search<LoginEntry>(s =>
+                List<LoginEntry> entries = ElsBasics.getClient("").Search<LoginEntry>(s =>
                             s.Index(ElsBasics.ConfigAliasR)
                                 .From(0)
                                 .Size(10000)
@@ -254,10 +254,10 @@ namespace ws.velbeto.com.models
                                         )
                                 ).Documents.ToList();
 
-                if (someItems != null)
+                if (entries != null)
                 {
-                    log.Debug("Number of all entries: " + someItems.Count().ToString());
-                    return someItems;
+                    log.Debug("Number of all entries: " + entries.Count().ToString());
+                    return entries;
                 }
 
                 log.Debug("Nothing found");
@@ -275,7 +275,7 @@ namespace ws.velbeto.com.models
         {
             try
             {
-                // 1 - validate parameters === PARTIAL PRODUCT definition (not complete on purpose)
+                // 1 - validate parameters
                 if (string.IsNullOrEmpty(LoginQuery))
                 {
                     res = "QUERY PARAMETER MISSING";
@@ -319,7 +319,7 @@ namespace ws.velbeto.com.models
             string loginHash;
             try
             {
-                // 1 - validate parameters === PARTIAL PRODUCT definition (not complete on purpose)
+                // 1 - validate parameters
                 if (string.IsNullOrEmpty(LoginQuery))
                 {
                     res = "QUERY PARAMETER MISSING";
@@ -423,7 +423,7 @@ namespace ws.velbeto.com.models
         {
             try
             {
-                // 1 - validate parameters === PARTIAL PRODUCT definition (not complete on purpose)
+                // 1 - validate parameters
                 if (string.IsNullOrEmpty(entry.Id))
                 {
                     entry.Id = Guid.NewGuid().ToString("D");
@@ -542,16 +542,16 @@ namespace ws.velbeto.com.models
                 }
 
                 // write Login 
-                var r = client.Index<LoginEntry>(entry, i => i.Index(ElsBasics.ConfigAliasW));
-                log.Debug("INFO: " + r.ToString());
+                var response = client.Index<LoginEntry>(entry, i => i.Index(ElsBasics.ConfigAliasW));
+                log.Debug("INFO: " + response.ToString());
 
                 // --------------------------------------------------------------------------------------
                 // do not write txid to audit -> no userid available
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "ADD", "SYSTEM", r.IsValid, "ADD Login", entry, out res);
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "ADD", "SYSTEM", response.IsValid, "ADD Login", entry, out res);
                 // --------------------------------------------------------------------------------------
-                if (!r.IsValid)
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + r.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
                 res = "OK";
@@ -653,16 +653,16 @@ namespace ws.velbeto.com.models
 
                 existingEntry.LastChange = System.DateTime.Now; // current server time
 
-                var r = ElsBasics.getClient("").Index<LoginEntry>(existingEntry, i => i.Index(ElsBasics.ConfigAliasW));
-                log.Debug("INFO: " + r.ToString());
+                var response = ElsBasics.getClient("").Index<LoginEntry>(existingEntry, i => i.Index(ElsBasics.ConfigAliasW));
+                log.Debug("INFO: " + response.ToString());
 
                 // --------------------------------------------------------------------------------------
                 // do not write txid to audit -> no userid available
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", r.IsValid, "UPDATE Login", existingEntry, out res);
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", response.IsValid, "UPDATE Login", existingEntry, out res);
                 // --------------------------------------------------------------------------------------
-                if (!r.IsValid)
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + r.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
                 return existingEntry;
