@@ -227,9 +227,9 @@ namespace ws.velbeto.com.models
                                 .MatchAll()
                         )).Documents.ToList();
 
-                    foreach (CredentialEntry e in existingEntries)
+                    foreach (CredentialEntry entry in existingEntries)
                     {
-                        client.Delete<CredentialEntry>(e, d => d.Index(ElsBasics.ConfigAliasW));
+                        client.Delete<CredentialEntry>(entry, d => d.Index(ElsBasics.ConfigAliasW));
                     }
                     ApiLogElsFunctions.AddApiLog("SYSTEM", "DELETE", "SYSTEM", true, "DELETE ALL USERID", Id, out res);
                     res = "ALL CREDENTIAL DELETED";
@@ -389,13 +389,13 @@ namespace ws.velbeto.com.models
                     }
                 }
 
-                var index = client.Index(ao, i => i.Index(ElsBasics.ConfigAliasW));
-                log.Debug("INFO: " + index);
+                var response = client.Index(ao, i => i.Index(ElsBasics.ConfigAliasW));
+                log.Debug("INFO: " + response);
 
-                ApiLogElsFunctions.AddApiLog(ao.SubscriptionId, "ADD", "SYSTEM", index.IsValid, "ADD CREDENTIAL", ao, out res);
-                if (!index.IsValid)
+                ApiLogElsFunctions.AddApiLog(ao.SubscriptionId, "ADD", "SYSTEM", response.IsValid, "ADD CREDENTIAL", ao, out res);
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + index.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
                 res = "OK";
@@ -459,13 +459,13 @@ namespace ws.velbeto.com.models
 
                 ElasticClient client = ElsBasics.getClient();
 
-                var index = client.Index(existingEntry, i => i.Index(ElsBasics.ConfigAliasW));
-                log.Debug("INFO: " + index);
+                var response = client.Index(existingEntry, i => i.Index(ElsBasics.ConfigAliasW));
+                log.Debug("INFO: " + response);
 
-                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", index.IsValid, "UPDATE Contact", existingEntry, out res);
-                if (!index.IsValid)
+                ApiLogElsFunctions.AddApiLog("SYSTEM", "UPDATE", "SYSTEM", response.IsValid, "UPDATE Contact", existingEntry, out res);
+                if (!response.IsValid)
                 {
-                    res = "Not OK: " + index.ServerError;
+                    res = "Not OK: " + response.ServerError;
                     return null;
                 }
 
